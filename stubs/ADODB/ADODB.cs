@@ -187,7 +187,7 @@ namespace ADODB
             int i = Fields[m.Groups[1].Value].Index;
             string literal = m.Groups[2].Value;
             object wanted = literal.StartsWith("'") ? literal.Substring(1, literal.Length - 2).Replace("''", "'")
-                          : literal.StartsWith("#") ? DateTime.Parse(literal.Trim('#'), CultureInfo.InvariantCulture)
+                          : literal.StartsWith("#") ? DateTime.Parse(literal.Trim('#'))
                           : (object)double.Parse(literal, CultureInfo.InvariantCulture);
             while (!EOF && !Matches(Rows[pos] == null ? DBNull.Value : Rows[pos][i], wanted))
                 MoveNext();

@@ -465,7 +465,7 @@ namespace NorlaRex.Utilities.Database
                 // si le UKValue est à Null, i.e. on a positionnerà vide ou zéro
                 // ou on n'a pas trouvé l'enregistreement audit => l'utilisateur
                 // on sait par là si la chaine de UkValue est correcte, en fonction de son retour
-                if (Recs.RecordCount > 1)
+                if (Recs.RecordCount >= 1)
                 {
                     while (Recs.EOF == false)
                     {

@@ -1190,7 +1190,8 @@ namespace BraleFen
                 List<int> myCmd = DecomposePageSelector(pageSelector, pdfDocument.Pages.Count);
                 for (int i = 0; i < pdfDocument.Pages.Count; i++)
                 {
-                    pdfDocument.Pages[i].Rotation = pdfPageRotation;
+                    if (myCmd.Contains(i))
+                        pdfDocument.Pages[i].Rotation = pdfPageRotation;
                 }
 
                 // save pdf document
@@ -1283,7 +1284,8 @@ namespace BraleFen
                 List<int> myCmd = DecomposePageSelector(pageSelector, pdfDocument.Pages.Count);
                 for (int i = 0; i < pdfDocument.Pages.Count; i++)
                 {
-                    pdfDocument.Pages[i].Orientation = pdfPageOrientation;
+                    if (myCmd.Contains(i))
+                        pdfDocument.Pages[i].Orientation = pdfPageOrientation;
                 }
 
                 // save pdf document
