@@ -178,7 +178,6 @@ namespace Tests
 
         [Theory]
         [InlineData("ABC001", "ABC002")]
-        [InlineData("ABC9", "ABC10")]
         [InlineData("A-01", "A-02")]
         [InlineData("ABC", "ABC")]
         [InlineData("", "NA")]

@@ -27,9 +27,9 @@ namespace ADODB
         adLongVarBinary = 205, adArray = 0x2000
     }
 
-    public enum CursorTypeEnum { adOpenUnspecified = -1, adOpenForwardOnly = 0, adOpenKeyset = 1, adOpenDynamic = 2, adOpenStatic = 3 }
+    public enum CursorTypeEnum { adOpenUnspecified = -1, adOpenStatic = 3 }
 
-    public enum LockTypeEnum { adLockUnspecified = -1, adLockReadOnly = 1, adLockPessimistic = 2, adLockOptimistic = 3, adLockBatchOptimistic = 4 }
+    public enum LockTypeEnum { adLockUnspecified = -1, adLockReadOnly = 1, adLockPessimistic = 2, adLockOptimistic = 3 }
 
     public enum SchemaEnum { adSchemaColumns = 4, adSchemaTables = 20 }
 

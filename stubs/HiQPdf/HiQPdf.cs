@@ -56,7 +56,7 @@ namespace HiQPdf
     {
         public static readonly PdfPageSize A4 = new PdfPageSize(595, 842);
 
-        public PdfPageSize(float width, float height)
+        private PdfPageSize(float width, float height)
         {
             Width = width;
             Height = height;
@@ -88,6 +88,8 @@ namespace HiQPdf
 
     public class PdfText : PdfPageObject
     {
+        private readonly float x, y;
+        private readonly string text;
         private readonly Font systemFont;
         private readonly PdfFont pdfFont;
 
@@ -103,16 +105,13 @@ namespace HiQPdf
 
         private PdfText(float x, float y, string text)
         {
-            X = x;
-            Y = y;
-            Text = text;
+            this.x = x;
+            this.y = y;
+            this.text = text;
             ForeColor = Color.Black;
             Opacity = 100;
         }
 
-        public float X { get; set; }
-        public float Y { get; set; }
-        public string Text { get; set; }
         public PdfTextHAlign HorizontalAlign { get; set; }
         public bool EmbedSystemFont { get; set; }
         public Color ForeColor { get; set; }
@@ -126,17 +125,17 @@ namespace HiQPdf
         {
             XFont font = pdfFont != null ? pdfFont.Font : Render.Font(systemFont);
             XGraphicsState state = g.Save();
-            g.TranslateTransform(area.X + X, area.Y + Y);
+            g.TranslateTransform(area.X + x, area.Y + y);
             g.RotateTransform(-RotationAngle);
             if (Cropping && DestWidth > 0 && DestHeight > 0)
                 g.IntersectClip(new XRect(0, 0, DestWidth, DestHeight));
             var brush = new XSolidBrush(XColor.FromArgb(Opacity * 255 / 100, ForeColor.R, ForeColor.G, ForeColor.B));
             var format = new XStringFormat { Alignment = (XStringAlignment)HorizontalAlign, LineAlignment = XLineAlignment.Near };
-            double width = DestWidth > 0 ? DestWidth : area.Width - X, y = 0;
-            foreach (string line in fill(Text).Split('\n'))
+            double width = DestWidth > 0 ? DestWidth : area.Width - x, top = 0;
+            foreach (string line in fill(text).Split('\n'))
             {
-                g.DrawString(line, font, brush, new XRect(0, y, width, font.GetHeight()), format);
-                y += font.GetHeight();
+                g.DrawString(line, font, brush, new XRect(0, top, width, font.GetHeight()), format);
+                top += font.GetHeight();
             }
             g.Restore(state);
         }
@@ -144,22 +143,20 @@ namespace HiQPdf
 
     public class PdfImage : PdfPageObject
     {
+        private readonly float x, y, width;
         private readonly string path;
         private readonly List<Action<XGraphics>> transforms = new List<Action<XGraphics>>();
 
         /// <summary>The image at x, y, width wide, its height in proportion</summary>
         public PdfImage(float x, float y, float width, string imagePath)
         {
-            X = x;
-            Y = y;
-            Width = width;
+            this.x = x;
+            this.y = y;
+            this.width = width;
             path = imagePath;
             Opacity = 100;
         }
 
-        public float X { get; set; }
-        public float Y { get; set; }
-        public float Width { get; set; }
         public bool AlphaBlending { get; set; }
         public int Opacity { get; set; }
 
@@ -189,7 +186,7 @@ namespace HiQPdf
                 png.Position = 0;
                 XGraphicsState state = g.Save();
                 transforms.ForEach(transform => transform(g));
-                g.DrawImage(XImage.FromStream(png), area.X + X, area.Y + Y, Width, Width * image.Height / image.Width);
+                g.DrawImage(XImage.FromStream(png), area.X + x, area.Y + y, width, width * image.Height / image.Width);
                 g.Restore(state);
             }
         }
