@@ -152,6 +152,8 @@ namespace ADODB
         {
             cnc = connection;
             lockType = lockTypeEnum;
+            pending.Clear();
+            adding = false;
             using (var cmd = Command(sql, parameters))
             using (var reader = cmd.ExecuteReader())
             {
