@@ -363,8 +363,9 @@ namespace HiQPdf
 
         public void WriteToStream(Stream stream)
         {
+            XFont font = Render.Font(6);
             for (int i = 0; i < Pages.Count; i++)
-                Pages[i].Draw(g => g.DrawString(Render.Notice, Render.Font(6), XBrushes.Gray, new XRect(0, 2, Pages[i].Size.Width - 4, 8), XStringFormats.TopRight));
+                Pages[i].Draw(g => g.DrawString(Render.Notice, font, XBrushes.Gray, new XRect(0, 2, Pages[i].Size.Width - 4, 8), XStringFormats.TopRight));
             Document.Save(stream, false);
         }
 
@@ -444,6 +445,7 @@ namespace HiQPdf
             float height = landscape ? Document.PageSize.Width : Document.PageSize.Height;
             PdfDocumentFooter footer = Document.Footer;
             var paragraphs = Render.Text(html).Split('\n').ToList();
+            XFont font = Render.Font(12);
             do
             {
                 PdfPage page = doc.AddPage(width, height, Document.Margins);
@@ -451,7 +453,7 @@ namespace HiQPdf
                     PageCreatingEvent(new PdfPageCreatingParams(page, doc.Pages.Count));
                 PdfMargins m = page.Margins;
                 float bottom = height - m.Bottom - (footer.Enabled && page.DisplayFooter ? footer.Height : 0);
-                page.Draw(g => Render.Lines(g, Render.Font(12), paragraphs, new XRect(m.Left, m.Top, width - m.Left - m.Right, bottom - m.Top)));
+                page.Draw(g => Render.Lines(g, font, paragraphs, new XRect(m.Left, m.Top, width - m.Left - m.Right, bottom - m.Top)));
             }
             while (paragraphs.Count > 0);
 
