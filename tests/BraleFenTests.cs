@@ -316,6 +316,7 @@ namespace Tests
             Assert.Equal("tiff", extension);
             Assert.Equal(ImageFormat.Png, img.GetImageFormat("other", out extension));
             Assert.Equal("png", extension);
+            Assert.Equal(ImageFormat.Png, img.GetImageFormat(null, out extension));
         }
 
         [Fact]

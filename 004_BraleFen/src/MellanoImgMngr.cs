@@ -267,7 +267,7 @@ namespace BraleFen
         {
             ImageFormat format = ImageFormat.Png;
 
-            switch (strFormat.ToUpper())
+            switch ((strFormat ?? "").ToUpper())
             {
                 case "BMP":
                     format = ImageFormat.Bmp;
