@@ -35,7 +35,7 @@ namespace Tests
             Assert.Contains("section : S3", Assert.ThrowsAny<System.Exception>(() => reader.GetKeyList("S3")).Message);
             Assert.Throws<IniDataException>(() => new IniReader().GetValue("S1", "c"));
 
-            File.WriteAllText("Strict.ini", "[R]\nk=\"v\"");
+            File.WriteAllText("Strict.ini", "[R]\nk=\"v\"\n\nnote\n");
             reader.RefreshData("Strict.ini");
             Assert.Equal("\"v\"", reader.GetValue("R", "k"));
         }
@@ -81,6 +81,19 @@ namespace Tests
             Assert.True(IniDataAccess.Instance.GetValue("GREENCONFIG", "GREEN", "Title", out value));
             Assert.Equal("<[MyKey]> world", value);
             Assert.Equal("X=MIS.DB", IniDataAccess.Instance.ReplaceMapping("x=@MisDb"));
+
+            string main = IniDataAccess.Instance.GreenConfig;
+            File.WriteAllText("NoMappings.ini", "[CNCX]\nCnc=Data Source=@misdb\n");
+            IniDataAccess.Instance.RefreshData("GREENCONFIG", Path.GetFullPath("NoMappings.ini"));
+            try
+            {
+                Assert.True(IniDataAccess.Instance.GetValue("GREENCONFIG", "CNCX", "Cnc", out value));
+                Assert.Equal("DATA SOURCE=@MISDB", value);
+            }
+            finally
+            {
+                IniDataAccess.Instance.RefreshData("GREENCONFIG", main);
+            }
         }
 
         [Fact]
@@ -90,7 +103,7 @@ namespace Tests
             Assert.Equal("<[MyKey]> world", "<[GCINI]>GREEN,Title".Transforme_Cnc_Ini());
             Assert.Equal("hello", "<[GCINI]>MyKey".Transforme_Cnc_Ini());
             Assert.Equal("plain", "plain".Transforme_Cnc_Ini());
-            Assert.Equal("f0049", "FK".Transforme_Mapping());
+            Assert.Equal("F0049", "FK".Transforme_Mapping());
         }
 
         [Fact]
@@ -111,6 +124,18 @@ namespace Tests
         {
             MISConstants.Inst.Init("Data Source=NoSuch.db");
             Assert.Equal("TVA 21%", "TVA <[TVA]>%".Transforme_Mis_Constant());
+
+            string cnc = IniDataAccess.Instance.CNCSmartWB;
+            IniDataAccess.Instance.CNCSmartWB = "Data Source=NoSuch.db";
+            try
+            {
+                MISConstants.Inst.Init("Data Source=NoSuch.db");
+                Assert.Equal("TVA <[TVA]>%", "TVA <[TVA]>%".Transforme_Mis_Constant());
+            }
+            finally
+            {
+                IniDataAccess.Instance.CNCSmartWB = cnc;
+            }
         }
     }
 }

@@ -238,9 +238,12 @@ namespace NorlaRex.Utilities.IniMngr
             retStr = original;
 
             retStr = retStr.ToUpper();
-            foreach (string key in greenConfigReader.GetKeyList("MAPPINGS"))
+            if (greenConfigReader.GetSectionList()?.Contains("MAPPINGS") == true)
             {
-                retStr = retStr.Replace(key.ToUpper(),greenConfigReader.GetValue("MAPPINGS", key).ToUpper());
+                foreach (string key in greenConfigReader.GetKeyList("MAPPINGS"))
+                {
+                    retStr = retStr.Replace(key.ToUpper(),greenConfigReader.GetValue("MAPPINGS", key).ToUpper());
+                }
             }
             return retStr;
         }
@@ -373,7 +376,7 @@ namespace NorlaRex.Utilities.IniMngr
             Boolean firstSection = true;
             for (int index = 0; index < FileDatas.Length; index++)
             {
-                if (FileDatas[index].Substring(0, 1) == "[")
+                if (FileDatas[index].StartsWith("["))
                 {
                     if (!firstSection)
                     {
@@ -391,7 +394,7 @@ namespace NorlaRex.Utilities.IniMngr
                     sectionName = FileDatas[index].Substring(1, FileDatas[index].Length - 2);
                     retObj = new IniSection();
                 }
-                else
+                else if (FileDatas[index].IndexOf("=") != -1)
                 {
                     retObj.Add(FileDatas[index].Substring(0, FileDatas[index].IndexOf("=")), FileDatas[index].Substring(FileDatas[index].IndexOf("=") + 1));
                 }

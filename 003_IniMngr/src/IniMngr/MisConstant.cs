@@ -128,7 +128,7 @@ namespace NorlaRex.Utilities.IniMngr
             {
                 if (!Init(IniDataAccess.Instance.CNCSmartWB))
                 {
-                    return "test";
+                    return StringToScan;
                 }
             }
             string retStr = StringToScan;

@@ -56,15 +56,15 @@ namespace NorlaRex.Utilities.Extended
         {
             if (((int)dbl) % 2 == 0)
             {   // Pair
-                if (dbl - (int)dbl > 0.5)
-                    return (int)dbl + 1;
+                if (Math.Abs(dbl - (int)dbl) > 0.5)
+                    return (int)dbl + Math.Sign(dbl);
                 else
                     return (int)dbl;
             }
             else
             {   // Impair
-                if (dbl - (int)dbl >= 0.5)
-                    return (int)dbl + 1;
+                if (Math.Abs(dbl - (int)dbl) >= 0.5)
+                    return (int)dbl + Math.Sign(dbl);
                 else
                     return (int)dbl;
             }

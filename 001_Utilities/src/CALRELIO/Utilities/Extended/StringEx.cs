@@ -391,8 +391,8 @@ namespace NorlaRex.Utilities.Extended
       {
          string sKey = string.Format("<[GCINI]>MAPPING,{0}", str);
          sKey = Transforme_Cnc_Ini(sKey);
-         sKey = Transforme_Cnc_Ini(sKey.ToUpper());
-         return Transforme_Cnc_Ini(sKey.ToLower());
+         sKey = Transforme_Cnc_Ini(sKey);
+         return Transforme_Cnc_Ini(sKey);
       }
 
 
@@ -467,7 +467,7 @@ namespace NorlaRex.Utilities.Extended
       {
          string sInit = str;
          sInit = sInit.Replace("<[NOW]>", DateTime.Now.ToString());
-         sInit = sInit.Replace("<[NOWDATE]>", DateTime.Now.ToString(""));
+         sInit = sInit.Replace("<[NOWDATE]>", DateTime.Now.ToShortDateString());
          sInit = sInit.Replace("<[NOWDATESQLDMY]>", DateTime.Now.ToString("dd-MM-yyyy"));
          sInit = sInit.Replace("<[NOWDATESQL]>", DateTime.Now.ToString("yyyy-MM-dd"));
          sInit = sInit.Replace("<[NOWDATESQL-1]>", DateTime.Now.Subtract(new TimeSpan(365,0,0,0)).ToString("yyyy-MM-dd"));
@@ -656,6 +656,8 @@ namespace NorlaRex.Utilities.Extended
          string sTemp = "";
          if (!removeArobase)
             sTemp += "\\@";
+         if (!removeMoins)
+            sTemp += "\\-";
          if( !removePoint )
             sTemp += ".";
          sInit = string.Format(sInit, sTemp);
@@ -881,10 +883,10 @@ namespace NorlaRex.Utilities.Extended
          string[] sString = str.Split(';');
          for (int i = 0; i < sString.Length; i++)
          {
-            string[] sString1 = sString[i].Split('=');
+            string[] sString1 = sString[i].Split(new[] { '=' }, 2);
             if (sString1.Length == 2)
             {
-               dict.Add(sString1[0], sString1[1]);
+               dict.Add(sString1[0].Trim(), sString1[1]);
             }
          }
 
@@ -909,7 +911,7 @@ namespace NorlaRex.Utilities.Extended
          }
 
          string sSource = sTemp;
-         dict.Add("theSource", dict[sSource]);
+         dict.Add("theSource", dict.ContainsKey(sSource) ? dict[sSource] : string.Empty);
          return dict;
       }
 
@@ -1102,11 +1104,11 @@ namespace NorlaRex.Utilities.Extended
 
          // 'T1
          string FieldToFind = string.Format("{0} as [{1}]", FieldName, Alias);
-         string sRetour = Initial.ToUpper().Replace(FieldToFind.ToUpper(), FieldName.ToUpper());
+         string sRetour = Regex.Replace(Initial, Regex.Escape(FieldToFind), m => m.Value.Substring(0, FieldName.Length), RegexOptions.IgnoreCase);
 
          // 'T2
          FieldToFind = string.Format("{0} as {1}", FieldName, Alias);
-         sRetour = sRetour.ToUpper().Replace(FieldToFind.ToUpper(), FieldName.ToUpper());
+         sRetour = Regex.Replace(sRetour, Regex.Escape(FieldToFind), m => m.Value.Substring(0, FieldName.Length), RegexOptions.IgnoreCase);
          return sRetour;
       }
 
