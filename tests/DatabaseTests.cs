@@ -57,7 +57,7 @@ namespace Tests
         public void ReadingBadSqlFails()
         {
             Assert.Contains("SQL => select * from Nope", Assert.ThrowsAny<Exception>(() => new CommonRecords("select * from Nope", cnc)).Message);
-            Assert.Empty(new CommonRecords("select * from Nope", cnc, CursorTypeEnum.adOpenStatic));
+            Assert.Contains("SQL => select * from Nope", Assert.ThrowsAny<Exception>(() => new CommonRecords("select * from Nope", cnc, CursorTypeEnum.adOpenStatic)).Message);
         }
 
         [Fact]
@@ -110,6 +110,12 @@ namespace Tests
             Assert.Equal(DBNull.Value, convert("Qty", null));
             Assert.Throws<FormatException>(() => convert("Qty", "seven"));
             rs.Close();
+
+            rs.Open("select * from Wide", TestFiles.Database(Guid.NewGuid().ToString("N") + ".db", "CREATE TABLE Wide (Big BIGINT, Code GUID);"),
+                    CursorTypeEnum.adOpenStatic, LockTypeEnum.adLockReadOnly);
+            Assert.Equal(3000000000L, convert("Big", "3000000000"));
+            Assert.Equal("{6F9619FF-8B86-D011-B42D-00C04FC964FF}", convert("Code", "{6F9619FF-8B86-D011-B42D-00C04FC964FF}"));
+            rs.Close();
         }
 
         [Fact]
@@ -154,7 +160,7 @@ namespace Tests
             string msg = null;
             Assert.True(Writable("select * from Clients").Delete(new CommonRecord(), "Counter", 2, ref msg));
 #pragma warning disable 618
-            Assert.True(Writable("select * from Clients where Counter = 3").Delete(Record("Name", "Carl"), "Counter", 3));
+            Assert.True(Writable("select * from Clients").Delete(Record("Name", "Carl"), "Counter", 3));
 #pragma warning restore 618
             Assert.False(Writable("select * from Clients").Delete(new CommonRecord(), "Nope", 1, ref msg));
             Assert.Contains("Item cannot be found", msg);
@@ -184,6 +190,7 @@ namespace Tests
             Assert.Equal("Bob", new CommonTblDef("select * from Clients", cnc, "Counter", "2").ElementAt(1).FirstValue);
             Assert.Null(new CommonTblDef("select * from Clients where Counter = 99", cnc).ElementAt(1).FirstValue);
             Assert.ThrowsAny<Exception>(() => new CommonTblDef("select * from Nope", cnc));
+            Assert.Equal(0, TestFiles.OpenHandles(cnc));
         }
 
         [Fact]
@@ -202,7 +209,11 @@ namespace Tests
             Assert.Equal(EGW_FieldtypeNew.FLD_TYPE_NUMERIC, tbl.TransformADOTypeToEnum((DataTypeEnum)999, ref delimitor, ref insertKeyValue));
 
             var cr = new CommonRecord();
-            Assert.Equal(EGW_FieldtypeNew.dftSmallInt, cr.TransformADOTypeToEnum(DataTypeEnum.adCurrency));
+            Assert.Equal(EGW_FieldtypeNew.dftCurrency, cr.TransformADOTypeToEnum(DataTypeEnum.adCurrency));
+            Assert.Equal(EGW_FieldtypeNew.dftSingle, cr.TransformADOTypeToEnum(DataTypeEnum.adDouble));
+            Assert.Equal(EGW_FieldtypeNew.dftSmallInt, cr.TransformADOTypeToEnum(DataTypeEnum.adSmallInt));
+            Assert.Equal(EGW_FieldtypeNew.dftCurrency, cr.TransformADOTypeToEnum(DataTypeEnum.adCurrency, ref delimitor, ref insertKeyValue));
+            Assert.Equal(EGW_FieldtypeNew.dftSingle, cr.TransformADOTypeToEnum(DataTypeEnum.adNumeric, ref delimitor, ref insertKeyValue));
             Assert.Equal(EGW_FieldtypeNew.dftNotUse, cr.TransformADOTypeToEnum((DataTypeEnum)999));
             Assert.Equal(EGW_FieldtypeNew.dftMemo, cr.TransformADOTypeToEnum(DataTypeEnum.adLongVarChar, ref delimitor, ref insertKeyValue));
             Assert.Equal("'MEMO", delimitor + insertKeyValue);
@@ -217,6 +228,7 @@ namespace Tests
         public void TableCommands()
         {
             Assert.True(CommonTblDef.TableExist(cnc, "Clients"));
+            Assert.Equal(0, TestFiles.OpenHandles(cnc));
             Assert.False(CommonTblDef.TableExist(cnc, "Nope"));
             Assert.False(CommonTblDef.TableExist("Data Source=NoSuch.db", "Clients"));
             string msg = null;
@@ -238,8 +250,15 @@ namespace Tests
             Assert.Equal(new object[] { "Dan", true, 5 }, new[] { dan.Fields["Name"], dan.Fields["Active"], dan.Fields["Qty"] });
             Assert.Equal(3.5m, Read("where Counter = 5").Single().Fields["Amount"]);
 
+            Assert.ThrowsAny<Exception>(() => tbl.AddOneRecord("select * from Clients", cnc, new Dictionary<string, dynamic> { { "Name", "Bad" }, { "Qty", "many" } }));
+            Assert.ThrowsAny<Exception>(() => tbl.AddOneRecord("select * from Clients", cnc, new Dictionary<string, dynamic> { { "Name", "Bad" }, { "Amount", "12abc" } }, "Counter", ref added));
+
             tbl.DelOneRecord("select * from Clients", cnc, "Counter", "1");
             Assert.Equal(new object[] { "Bob", "Carl", "Dan", "Eve" }, Read().Select(r => r.Fields["Name"]));
+            string msg = null;
+            Assert.True(CommonTblDef.ExecuteCmd(cnc, "create trigger Kept before delete on Clients begin select raise(abort, 'kept'); end", ref msg));
+            Assert.Contains("kept", Assert.ThrowsAny<Exception>(() => tbl.DelOneRecord("select * from Clients", cnc, "Counter", "2")).Message);
+            Assert.Equal(4, Read().Count);
         }
 
         [Fact]
@@ -253,7 +272,7 @@ namespace Tests
             tbl.UpdateOneRecord("select * from Clients", cnc, new Dictionary<string, dynamic> { { "Name", "New" } }, "Counter", ref key, true);
             Assert.Equal(4, key);
             key = "88";
-            tbl.UpdateOneRecord("select * from Clients", cnc, new Dictionary<string, dynamic> { { "Name", "Not added" } }, "Counter", ref key);
+            Assert.ThrowsAny<Exception>(() => tbl.UpdateOneRecord("select * from Clients", cnc, new Dictionary<string, dynamic> { { "Name", "Not added" } }, "Counter", ref key));
             Assert.Equal(new object[] { "Alice", "Bobby", "Carl", "New" }, Read().Select(r => r.Fields["Name"]));
         }
     }

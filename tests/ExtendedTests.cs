@@ -75,6 +75,7 @@ namespace Tests
             Assert.Equal("a_b_c", " a b c ".ReplaceBlank("_"));
             Assert.Equal("elevea Ecole", "élève'a École".ReplaceAccent());
             Assert.Equal("ab@c.d", "a-b!@c.d".RemoveNoAlphaNumeric(false, true, false));
+            Assert.Equal("a-bcd", "a-b!@c.d".RemoveNoAlphaNumeric(true, false, true));
             Assert.Equal("&lt;a href=&quot;x&quot;&gt;&amp;&#039;", "<a href=\"x\">&'".Replace_Illegal_CarHtml());
             Assert.True("ab 12,c".isAlphaNumeric());
             Assert.False("ab-12".isAlphaNumeric());
@@ -116,6 +117,7 @@ namespace Tests
             Assert.Equal("NAME", " <[NAME]> ".GetConstanteName());
             Assert.Equal("SELECT 4, 4", "SELECT &lt;[Var]&gt;, <[Var]>".Remplace("Var", "4"));
             Assert.Equal(DateTime.Now.Year.ToString("0000") + "/" + (DateTime.Now.Year - 1), "<[NOWYEAR]>/<[NOWYEAR-1]>".ReplaceSpecialConstant());
+            Assert.Equal(DateTime.Now.ToShortDateString(), "<[NOWDATE]>".ReplaceSpecialConstant());
             var values = new Dictionary<string, object> { { "D", new DateTime(2024, 1, 31) }, { "T", "a" + Environment.NewLine + "b" }, { "N", null } };
             Assert.Equal(new DateTime(2024, 1, 31).ToShortDateString() + " a<br/>b []", "<[D]> <[T]> [<[N]>]".ReplaceConstantInModel(values, true));
         }
@@ -161,6 +163,11 @@ namespace Tests
         {
             Assert.Equal("c:\\db\\a.mdb", "Provider=Microsoft.Jet.OLEDB.4.0;Data Source= \"c:\\db\\a.mdb\";Mode=Share".ExtractDataSource());
             Assert.Equal("", "Provider=x".ExtractDataSource());
+            CncSourceType found;
+            Dictionary<string, string> parts = "Provider=x; Data Source=a.mdb;Password=a=b".DecoupeCnc(out found);
+            Assert.Equal("a.mdb", parts["theSource"]);
+            Assert.Equal("a=b", parts["Password"]);
+            Assert.Equal("", "Provider=x".DecoupeCnc(out found)["theSource"]);
         }
 
         [Theory]
@@ -208,10 +215,14 @@ namespace Tests
         {
             Assert.Equal("SELECT A.X, Y FROM T", "SELECT  A.X as [X1],  Y FROM T".ReplaceFieldAlias("A.X", "X1"));
             Assert.Equal("SELECT A.X FROM T", "SELECT A.X as X1 FROM T".ReplaceFieldAlias("A.X", "X1"));
+            Assert.Equal("select a.X, 'Liège' from t", "select a.X as [X1], 'Liège' from t".ReplaceFieldAlias("A.x", "X1"));
             Assert.Equal("[My Table]", new SQLBuilder("select * from [My Table] where a = 1").GetTableName());
             Assert.Equal("T", new SQLBuilder("select a FROM T;").GetTableName());
             Assert.Equal("T", new SQLBuilder("select a from T").GetTableName());
             Assert.Equal("", new SQLBuilder("update T set a = 1").GetTableName());
+            Assert.Equal("T", new SQLBuilder("select fromage from T").GetTableName());
+            Assert.Equal("T", new SQLBuilder("select a from T\nwhere a = 1").GetTableName());
+            Assert.Equal("T", new SQLBuilder("select a from T, U").GetTableName());
         }
 
         [Fact]
@@ -235,6 +246,8 @@ namespace Tests
         [InlineData(3.5, 4)]
         [InlineData(2.6, 3)]
         [InlineData(3.4, 3)]
+        [InlineData(-2.6, -3)]
+        [InlineData(-3.5, -4)]
         public void ArrondiRoundsHalfToEven(double value, int expected)
         {
             Assert.Equal(expected, value.Arrondi());

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using Mono.Data.Sqlite;
+using Mono.Unix;
 
 namespace Tests
 {
@@ -22,6 +24,15 @@ namespace Tests
                     cmd.ExecuteNonQuery();
             }
             return "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + path;
+        }
+
+        /// <summary>
+        /// How many of this process's file descriptors are open on the database of a connection string
+        /// </summary>
+        public static int OpenHandles(string cnc)
+        {
+            string path = cnc.Substring(cnc.IndexOf("Data Source=") + 12);
+            return Directory.GetFileSystemEntries("/proc/self/fd").Count(fd => UnixPath.TryReadLink(fd) == path);
         }
 
         public static string Clients()

@@ -66,13 +66,17 @@ namespace NorlaRex.Utilities.Database
                 case DataTypeEnum.adBoolean:
                     return EGW_FieldtypeNew.dftBoolean;
 
-                case DataTypeEnum.adSmallInt:
+                case DataTypeEnum.adCurrency:
+                    return EGW_FieldtypeNew.dftCurrency;
+
                 case DataTypeEnum.adSingle:
                 case DataTypeEnum.adDouble:
-                case DataTypeEnum.adCurrency:
                 case DataTypeEnum.adDecimal:
-                case DataTypeEnum.adTinyInt:
                 case DataTypeEnum.adNumeric:
+                    return EGW_FieldtypeNew.dftSingle;
+
+                case DataTypeEnum.adSmallInt:
+                case DataTypeEnum.adTinyInt:
                     return EGW_FieldtypeNew.dftSmallInt;
 
                 case DataTypeEnum.adDate:
@@ -157,19 +161,19 @@ namespace NorlaRex.Utilities.Database
 
                 case DataTypeEnum.adSingle:
                     (whereDelimitor, insertKeyValue) = ("", "-1");
-                    return EGW_FieldtypeNew.dftSmallInt;
+                    return EGW_FieldtypeNew.dftSingle;
 
                 case DataTypeEnum.adDouble:
                     (whereDelimitor, insertKeyValue) = ("", "-1");
-                    return EGW_FieldtypeNew.dftSmallInt;
+                    return EGW_FieldtypeNew.dftSingle;
 
                 case DataTypeEnum.adCurrency:
                     (whereDelimitor, insertKeyValue) = ("", "-1");
-                    return EGW_FieldtypeNew.dftSmallInt;
+                    return EGW_FieldtypeNew.dftCurrency;
 
                 case DataTypeEnum.adDecimal:
                     (whereDelimitor, insertKeyValue) = ("", "-1");
-                    return EGW_FieldtypeNew.dftSmallInt;
+                    return EGW_FieldtypeNew.dftSingle;
 
                 case DataTypeEnum.adTinyInt:
                     (whereDelimitor, insertKeyValue) = ("", "-1");
@@ -177,7 +181,7 @@ namespace NorlaRex.Utilities.Database
 
                 case DataTypeEnum.adNumeric:
                     (whereDelimitor, insertKeyValue) = ("", "-1");
-                    return EGW_FieldtypeNew.dftSmallInt;
+                    return EGW_FieldtypeNew.dftSingle;
 
                 case DataTypeEnum.adDate:
                     (whereDelimitor, insertKeyValue) = ("#", "1900/01/01");

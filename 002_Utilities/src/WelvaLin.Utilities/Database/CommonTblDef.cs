@@ -76,6 +76,8 @@ namespace NorlaRex.Utilities.Database
 					Recs.MoveNext();
 				}
 
+				Recs.Close();
+				Cnc.Close();
 				return listeTables.Contains(tableName);
 			}
 			catch (Exception)
@@ -188,6 +190,8 @@ namespace NorlaRex.Utilities.Database
 					}
 					this.CFD_List.Add(fd);
 				}
+				Recs.Close();
+				Cnc.Close();
 
 			}
 
@@ -356,6 +360,7 @@ namespace NorlaRex.Utilities.Database
 			catch (Exception)
 			{
 				Cnc.Close();
+				throw;
             }
 		}
 
@@ -404,7 +409,7 @@ namespace NorlaRex.Utilities.Database
                                 valObjToSet = d;
                             } else
                             {
-                                valObjToSet = 0.0;
+                                valObjToSet = string.IsNullOrEmpty(s) ? 0.0 : double.Parse(s);
                             }
                             
                         }
@@ -445,6 +450,7 @@ namespace NorlaRex.Utilities.Database
             catch (Exception)
             {
                 Cnc.Close();
+                throw;
             }
         }
 
@@ -522,7 +528,7 @@ namespace NorlaRex.Utilities.Database
                             }
                             else
                             {
-                                valObjToSet = 0.0;
+                                valObjToSet = string.IsNullOrEmpty(s) ? 0.0 : double.Parse(s);
                             }
 
                         }
@@ -567,6 +573,7 @@ namespace NorlaRex.Utilities.Database
             catch (Exception)
             {
                 Cnc.Close();
+                throw;
             }
         }
 
@@ -619,6 +626,7 @@ namespace NorlaRex.Utilities.Database
             catch (Exception)
             {
                 Cnc.Close();
+                throw;
             }
         }
 

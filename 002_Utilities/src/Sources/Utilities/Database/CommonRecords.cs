@@ -103,6 +103,7 @@ namespace NorlaRex.Utilities.Database
                 {
                     File.AppendAllText(@"d:\fenvibex\brol\LogBounces.log", $"CommonRecords ERR ctor {ex.Message}{Environment.NewLine} ");
                 }
+                throw;
             }
         }
 
@@ -487,7 +488,7 @@ namespace NorlaRex.Utilities.Database
                 {
                     ADORS.Open(_SQL_Str, ADOConn, CursorType, LockType);
                 }
-                foreach (KeyValuePair<string, dynamic> item in cr.Fields)
+                while (!ADORS.EOF)
                 {
                     //UniqueKey value to delete
                     if (((string)ADORS.Fields[uniqueKeyName].Value.ToString()).Equals(uniqueKeyValue.ToString()))
@@ -495,6 +496,7 @@ namespace NorlaRex.Utilities.Database
                         ADORS.Delete((ADODB.AffectEnum)AffectEnum.adAffectCurrent);
                         break;
                     }
+                    ADORS.MoveNext();
                 }
 
                 ADORS.Update();
@@ -663,7 +665,7 @@ namespace NorlaRex.Utilities.Database
                 {
                     case ADODB.DataTypeEnum.adBigInt:
                     case ADODB.DataTypeEnum.adUnsignedBigInt:
-                        itemConverted = int.Parse(itemToConvert);
+                        itemConverted = long.Parse(itemToConvert);
                         break;
                     case ADODB.DataTypeEnum.adBSTR:
                     case ADODB.DataTypeEnum.adChar:
@@ -733,9 +735,9 @@ namespace NorlaRex.Utilities.Database
                     case ADODB.DataTypeEnum.adVarNumeric:
                     case ADODB.DataTypeEnum.adVarBinary:
                     case ADODB.DataTypeEnum.adArray:
-                        itemConverted = "adVariant";
+                        itemConverted = itemToConvert;
                         break;
-                    default: itemConverted = "Inconnu";
+                    default: itemConverted = itemToConvert;
                         break;
                 }
             }

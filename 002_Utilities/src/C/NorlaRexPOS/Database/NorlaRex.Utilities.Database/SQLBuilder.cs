@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace NorlaRex.Utilities.Database
 {
@@ -25,7 +26,8 @@ namespace NorlaRex.Utilities.Database
         {
             try
             {
-                int ResultIndex = _SQL.IndexOf("from", StringComparison.OrdinalIgnoreCase);
+                Match FromMatch = Regex.Match(_SQL, @"\bfrom\b", RegexOptions.IgnoreCase);
+                int ResultIndex = FromMatch.Success ? FromMatch.Index : -1;
                 if (ResultIndex == -1)
                     return "";
                 int TableNameEndIndex = 0;
@@ -39,7 +41,7 @@ namespace NorlaRex.Utilities.Database
                 }
                 else
                 {
-                    TableNameEndIndex = temp.IndexOf(" ");
+                    TableNameEndIndex = temp.IndexOfAny(new[] { ' ', '\t', '\r', '\n', ',', ')' });
                     if (TableNameEndIndex == -1)
                     {
                         TableNameEndIndex = temp.IndexOf(";");
