@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Mono.Data.Sqlite;
 using Mono.Unix;
+using NorlaRex.Utilities.Extended;
 
 namespace Tests
 {
@@ -31,7 +32,7 @@ namespace Tests
         /// </summary>
         public static int OpenHandles(string cnc)
         {
-            string path = cnc.Substring(cnc.IndexOf("Data Source=") + 12);
+            string path = cnc.ExtractDataSource();
             return Directory.GetFileSystemEntries("/proc/self/fd").Count(fd => UnixPath.TryReadLink(fd) == path);
         }
 
