@@ -31,7 +31,7 @@ namespace BraleFen
         public int DestinationFormat { get; set; } = 1;
 
         // encodage du fichier html
-        private int _HtmlFileEncoding = 65001; // utf-8
+        private int _HtmlFileEncoding = Encoding.UTF8.CodePage;
 
         [ComVisible(true)]
         public int HtmlFileEncoding
@@ -180,7 +180,7 @@ namespace BraleFen
                     return false;
                 }
             }
-            Image barcodeImage = null;
+            Image htmlImage = null;
 
 
 
@@ -217,11 +217,11 @@ namespace BraleFen
                 // render the Image
                 if (isUrl)
                 {
-                    barcodeImage = htmlToImageConverter.ConvertUrlToImage(htmlString)[0];
+                    htmlImage = htmlToImageConverter.ConvertUrlToImage(htmlString)[0];
                 }
                 else
                 {
-                    barcodeImage = htmlToImageConverter.ConvertHtmlToImage(htmlString, BaseUrl)[0];
+                    htmlImage = htmlToImageConverter.ConvertHtmlToImage(htmlString, BaseUrl)[0];
                 }
 
 
@@ -229,14 +229,14 @@ namespace BraleFen
                 // save destination file
                 if ((DestinationFormat & 1) == 1)
                 {
-                    barcodeImage.Save(Destination, format);
+                    htmlImage.Save(Destination, format);
                 }
 
                 if ((DestinationFormat & 2) == 2)
                 {
                     using (var m = new MemoryStream())
                     {
-                        barcodeImage.Save(m, barcodeImage.RawFormat);
+                        htmlImage.Save(m, htmlImage.RawFormat);
                         var imageBytes = m.ToArray();
 
                         Base64Result = "data:image/gif;base64," + Convert.ToBase64String(imageBytes);
@@ -254,9 +254,9 @@ namespace BraleFen
             }
             finally
             {
-                if (barcodeImage != null)
+                if (htmlImage != null)
                 {
-                    barcodeImage.Dispose();
+                    htmlImage.Dispose();
                 }
             }
 

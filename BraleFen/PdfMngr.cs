@@ -365,62 +365,62 @@ namespace BraleFen
             }
         }
 
-        private void UpdateMarginDetail(MarginType marginType, int tmp, float tmp2)
+        private void UpdateMarginDetail(MarginType marginType, int pageNumber, float marginCm)
         {
-            if (!_MarginDetail.ContainsKey(tmp))
+            if (!_MarginDetail.ContainsKey(pageNumber))
             {
                 PdfMargins item = new PdfMargins();
                 switch (marginType)
                 {
                     case MarginType.Left:
-                        item.Left = ConvertPoint.CmToPoint(tmp2);
+                        item.Left = ConvertPoint.CmToPoint(marginCm);
                         item.Right = _PdfMargins.Right;
                         item.Bottom = _PdfMargins.Bottom;
                         item.Top = _PdfMargins.Top;
                         break;
 
                     case MarginType.Right:
-                        item.Right = ConvertPoint.CmToPoint(tmp2);
+                        item.Right = ConvertPoint.CmToPoint(marginCm);
                         item.Left = _PdfMargins.Left;
                         item.Bottom = _PdfMargins.Bottom;
                         item.Top = _PdfMargins.Top;
                         break;
 
                     case MarginType.Bottom:
-                        item.Bottom = ConvertPoint.CmToPoint(tmp2);
+                        item.Bottom = ConvertPoint.CmToPoint(marginCm);
                         item.Left = _PdfMargins.Left;
                         item.Right = _PdfMargins.Right;
                         item.Top = _PdfMargins.Top;
                         break;
 
                     case MarginType.Top:
-                        item.Top = ConvertPoint.CmToPoint(tmp2);
+                        item.Top = ConvertPoint.CmToPoint(marginCm);
                         item.Left = _PdfMargins.Left;
                         item.Right = _PdfMargins.Right;
                         item.Bottom = _PdfMargins.Bottom;
                         break;
                 }
-                _MarginDetail.Add(tmp, item);
+                _MarginDetail.Add(pageNumber, item);
             }
             else
             {
-                PdfMargins item2 = _MarginDetail[tmp];
+                PdfMargins item = _MarginDetail[pageNumber];
                 switch (marginType)
                 {
                     case MarginType.Left:
-                        item2.Left = ConvertPoint.CmToPoint(tmp2);
+                        item.Left = ConvertPoint.CmToPoint(marginCm);
                         break;
 
                     case MarginType.Right:
-                        item2.Right = ConvertPoint.CmToPoint(tmp2);
+                        item.Right = ConvertPoint.CmToPoint(marginCm);
                         break;
 
                     case MarginType.Bottom:
-                        item2.Bottom = ConvertPoint.CmToPoint(tmp2);
+                        item.Bottom = ConvertPoint.CmToPoint(marginCm);
                         break;
 
                     case MarginType.Top:
-                        item2.Top = ConvertPoint.CmToPoint(tmp2);
+                        item.Top = ConvertPoint.CmToPoint(marginCm);
                         break;
                 }
             }
@@ -718,17 +718,17 @@ namespace BraleFen
             }
 
             // creation du convertisseur
-            HtmlToPdf _Converter = PdfMngrFactory.Create();
+            HtmlToPdf converter = PdfMngrFactory.Create();
 
             // set footer if enabled
             try
             {
                 if (WithFooter)
                 {
-                    SetFooter(_Converter.Document);
+                    SetFooter(converter.Document);
                 }
 
-                _Converter.PageCreatingEvent += HtmlToPdfConverter_PageCreatingEvent;
+                converter.PageCreatingEvent += HtmlToPdfConverter_PageCreatingEvent;
             }
             catch (Exception e1)
             {
@@ -740,29 +740,29 @@ namespace BraleFen
             try
             {
                 // Largeur de navigateur
-                _Converter.BrowserWidth = BrowserWidth;
+                converter.BrowserWidth = BrowserWidth;
                 if (BrowserHeight != -1)
                 {
-                    _Converter.BrowserHeight = BrowserHeight; // Hauteur de chargement, tout va bien ...
+                    converter.BrowserHeight = BrowserHeight; // Hauteur de chargement, tout va bien ...
                 }
 
                 // Page size
-                _Converter.Document.PageSize = PdfPageSize.A4;
+                converter.Document.PageSize = PdfPageSize.A4;
 
                 // Orientation de la page
-                _Converter.Document.PageOrientation = _PageOrientation;
+                converter.Document.PageOrientation = _PageOrientation;
 
                 // Standard PDF
-                _Converter.Document.PdfStandard = PdfStandard.Pdf;
+                converter.Document.PdfStandard = PdfStandard.Pdf;
 
                 // marge
-                _Converter.Document.Margins.Right = _PdfMargins.Right;
-                _Converter.Document.Margins.Left = _PdfMargins.Left;
-                _Converter.Document.Margins.Top = _PdfMargins.Top;
-                _Converter.Document.Margins.Bottom = _PdfMargins.Bottom;
+                converter.Document.Margins.Right = _PdfMargins.Right;
+                converter.Document.Margins.Left = _PdfMargins.Left;
+                converter.Document.Margins.Top = _PdfMargins.Top;
+                converter.Document.Margins.Bottom = _PdfMargins.Bottom;
 
                 // conversion mode
-                _Converter.TriggerMode = _TriggerMode;
+                converter.TriggerMode = _TriggerMode;
 
                 // Select media type used for html convertion
                 if (!string.IsNullOrEmpty(MediaType))
@@ -771,17 +771,17 @@ namespace BraleFen
                     {
                         case "SCREEN":
                             // Not necessary; Used to reset the media type if it was changed to "print"
-                            _Converter.MediaType = null;
+                            converter.MediaType = null;
                             break;
                         case "PRINT":
                             // By setting "print" media css from html document is also loaded and used
-                            _Converter.MediaType = "print";
+                            converter.MediaType = "print";
                             break;
                     }
                 }
 
                 // attente avant le rendu
-                _Converter.WaitBeforeConvert = WaitBeforeConvert;
+                converter.WaitBeforeConvert = WaitBeforeConvert;
             }
             catch (Exception e2)
             {
@@ -792,7 +792,7 @@ namespace BraleFen
             // conversion du html
             try
             {
-                _Converter.ConvertHtmlToFile(htmlString, BaseUrl, pdfFileName);
+                converter.ConvertHtmlToFile(htmlString, BaseUrl, pdfFileName);
             }
             catch (Exception e3)
             {
@@ -884,12 +884,6 @@ namespace BraleFen
             // set white background color for footer area
             htmlToPdfDocument.Footer.BackgroundColor = Color.White;
 
-            // calculate the footer contents width
-            float pdfPageWidth = htmlToPdfDocument.PageOrientation == PdfPageOrientation.Portrait ?
-                htmlToPdfDocument.PageSize.Width : htmlToPdfDocument.PageSize.Height;
-
-            float headerContentWidth = pdfPageWidth - htmlToPdfDocument.Margins.Left - htmlToPdfDocument.Margins.Right;
-
             // calculate the footer contents height
             float footerContentHeight = htmlToPdfDocument.Footer.Height;
 
@@ -967,9 +961,9 @@ namespace BraleFen
 
             try
             {
-                DateTime tmp1 = File.GetCreationTime(pdfFileOrigine);
-                DateTime tmp2 = File.GetLastWriteTime(pdfFileOrigine);
-                DateTime tmp3 = File.GetLastAccessTime(pdfFileOrigine);
+                DateTime creationTime = File.GetCreationTime(pdfFileOrigine);
+                DateTime lastWriteTime = File.GetLastWriteTime(pdfFileOrigine);
+                DateTime lastAccessTime = File.GetLastAccessTime(pdfFileOrigine);
 
                 // combine font options
                 FontStyle fontStyle = FontStyle.Regular;
@@ -1045,7 +1039,6 @@ namespace BraleFen
                         }
 
                         // add text to existing page from existing document
-                        PdfLayoutInfo layout = null;
                         PdfText pt = null;
 
                         if (string.IsNullOrEmpty(AddWaterInc) || myWaterList.Count == 1)
@@ -1080,7 +1073,7 @@ namespace BraleFen
                         pt.ForeColor = c;
 
                         // write the text to page
-                        layout = pdfPage.Layout(pt);
+                        pdfPage.Layout(pt);
                     }
                 }
 
@@ -1114,9 +1107,9 @@ namespace BraleFen
                         // The path of the PDF file is the first parameter of the WriteToFile method
                         pdfDocument.WriteToFile(pdfFileDestination);
                     }
-                    File.SetCreationTime(pdfFileDestination, tmp1);
-                    File.SetLastWriteTime(pdfFileDestination, tmp2);
-                    File.SetLastAccessTime(pdfFileDestination, tmp3);
+                    File.SetCreationTime(pdfFileDestination, creationTime);
+                    File.SetLastWriteTime(pdfFileDestination, lastWriteTime);
+                    File.SetLastAccessTime(pdfFileDestination, lastAccessTime);
                 }
                 catch (Exception ex)
                 {
@@ -1179,18 +1172,18 @@ namespace BraleFen
         {
             try
             {
-                DateTime tmp1 = File.GetCreationTime(pdfFileOrigine);
-                DateTime tmp2 = File.GetLastWriteTime(pdfFileOrigine);
-                DateTime tmp3 = File.GetLastAccessTime(pdfFileOrigine);
+                DateTime creationTime = File.GetCreationTime(pdfFileOrigine);
+                DateTime lastWriteTime = File.GetLastWriteTime(pdfFileOrigine);
+                DateTime lastAccessTime = File.GetLastAccessTime(pdfFileOrigine);
 
                 // Open existing PDF document ready to be edited
                 HiQPdf.PdfDocument pdfDocument = PdfMngrFactory.OpenDocument(pdfFileOrigine);
 
                 // Traitement multi-pages
-                List<int> myCmd = DecomposePageSelector(pageSelector, pdfDocument.Pages.Count);
+                List<int> selectedPages = DecomposePageSelector(pageSelector, pdfDocument.Pages.Count);
                 for (int i = 0; i < pdfDocument.Pages.Count; i++)
                 {
-                    if (myCmd.Contains(i))
+                    if (selectedPages.Contains(i))
                         pdfDocument.Pages[i].Rotation = pdfPageRotation;
                 }
 
@@ -1225,9 +1218,9 @@ namespace BraleFen
                         pdfDocument.WriteToFile(pdfFileDestination);
                     }
 
-                    File.SetCreationTime(pdfFileDestination, tmp1);
-                    File.SetLastWriteTime(pdfFileDestination, tmp2);
-                    File.SetLastAccessTime(pdfFileDestination, tmp3);
+                    File.SetCreationTime(pdfFileDestination, creationTime);
+                    File.SetLastWriteTime(pdfFileDestination, lastWriteTime);
+                    File.SetLastAccessTime(pdfFileDestination, lastAccessTime);
                 }
                 catch (Exception ex)
                 {
@@ -1273,18 +1266,18 @@ namespace BraleFen
         {
             try
             {
-                DateTime tmp1 = File.GetCreationTime(pdfFileOrigine);
-                DateTime tmp2 = File.GetLastWriteTime(pdfFileOrigine);
-                DateTime tmp3 = File.GetLastAccessTime(pdfFileOrigine);
+                DateTime creationTime = File.GetCreationTime(pdfFileOrigine);
+                DateTime lastWriteTime = File.GetLastWriteTime(pdfFileOrigine);
+                DateTime lastAccessTime = File.GetLastAccessTime(pdfFileOrigine);
 
                 // Open existing PDF document ready to be edited
                 HiQPdf.PdfDocument pdfDocument = PdfMngrFactory.OpenDocument(pdfFileOrigine);
 
                 // Traitement multi-pages
-                List<int> myCmd = DecomposePageSelector(pageSelector, pdfDocument.Pages.Count);
+                List<int> selectedPages = DecomposePageSelector(pageSelector, pdfDocument.Pages.Count);
                 for (int i = 0; i < pdfDocument.Pages.Count; i++)
                 {
-                    if (myCmd.Contains(i))
+                    if (selectedPages.Contains(i))
                         pdfDocument.Pages[i].Orientation = pdfPageOrientation;
                 }
 
@@ -1319,9 +1312,9 @@ namespace BraleFen
                         pdfDocument.WriteToFile(pdfFileDestination);
                     }
 
-                    File.SetCreationTime(pdfFileDestination, tmp1);
-                    File.SetLastWriteTime(pdfFileDestination, tmp2);
-                    File.SetLastAccessTime(pdfFileDestination, tmp3);
+                    File.SetCreationTime(pdfFileDestination, creationTime);
+                    File.SetLastWriteTime(pdfFileDestination, lastWriteTime);
+                    File.SetLastAccessTime(pdfFileDestination, lastAccessTime);
                 }
                 catch (Exception ex)
                 {
@@ -1463,9 +1456,9 @@ namespace BraleFen
             }
             try
             {
-                DateTime tmp1 = File.GetCreationTime(pdfFileOrigine);
-                DateTime tmp2 = File.GetLastWriteTime(pdfFileOrigine);
-                DateTime tmp3 = File.GetLastAccessTime(pdfFileOrigine);
+                DateTime creationTime = File.GetCreationTime(pdfFileOrigine);
+                DateTime lastWriteTime = File.GetLastWriteTime(pdfFileOrigine);
+                DateTime lastAccessTime = File.GetLastAccessTime(pdfFileOrigine);
 
                 // Open existing PDF document ready to be edited
                 HiQPdf.PdfDocument pdfDocument = PdfMngrFactory.OpenDocument(pdfFileOrigine);
@@ -1497,7 +1490,7 @@ namespace BraleFen
                             -(ConvertPoint.CmToPoint(y) + ConvertPoint.CmToPoint(imgSize ) / 2));
 
                         // write the image to existing document page
-                        PdfLayoutInfo layout = pdfPage.Layout(jpgImage);
+                        pdfPage.Layout(jpgImage);
                     }
                 }
 
@@ -1533,9 +1526,9 @@ namespace BraleFen
                         pdfDocument.WriteToFile(pdfFileDestination);
                     }
 
-                    File.SetCreationTime(pdfFileDestination, tmp1);
-                    File.SetLastWriteTime(pdfFileDestination, tmp2);
-                    File.SetLastAccessTime(pdfFileDestination, tmp3);
+                    File.SetCreationTime(pdfFileDestination, creationTime);
+                    File.SetLastWriteTime(pdfFileDestination, lastWriteTime);
+                    File.SetLastAccessTime(pdfFileDestination, lastAccessTime);
                 }
                 catch (Exception ex)
                 {
@@ -1703,9 +1696,9 @@ namespace BraleFen
                 }
                 return true;
             }
-            catch (Exception ex5)
+            catch (Exception ex)
             {
-                bigRetMsg = ex5.Message;
+                bigRetMsg = ex.Message;
                 RetObjErr = bigRetMsg;
                 return false;
             }
