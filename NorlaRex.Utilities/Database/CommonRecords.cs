@@ -173,7 +173,7 @@ namespace NorlaRex.Utilities.Database
                         {
                             for (int i = 0; i < nDebug; i++)
                             {
-                                if (ADOConn.State == 0)
+                                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                                 {
                                     try
                                     {
@@ -193,11 +193,11 @@ namespace NorlaRex.Utilities.Database
 
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Open(_Conn_Str);
                 }
-                if (ADORS.State == 0)
+                if (ADORS.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADORS.Open(_SQL_Str, ADOConn, CursorType,LockType);
                 }
@@ -239,11 +239,11 @@ namespace NorlaRex.Utilities.Database
         {
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Open(_Conn_Str);
                 }
-                if (ADORS.State == 0)
+                if (ADORS.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADORS.Open(_SQL_Str, ADOConn, CursorType, LockType);
                 }
@@ -302,14 +302,13 @@ namespace NorlaRex.Utilities.Database
             //Si l'utilisateur souhaite à l'inverse une clé auto à jour
             //Il choisit le nom du champs clé dans la configuration
             //Lors d'un nouvel enregistrement (CurrentID = -1)
-            string t = _KeyName;
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Open(_Conn_Str);
                 }
-                if (ADORS.State == 0)
+                if (ADORS.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADORS.Open(_SQL_Str, ADOConn, CursorType, LockType);
                 }
@@ -317,7 +316,7 @@ namespace NorlaRex.Utilities.Database
                 while (!ADORS.EOF)
                 {
                     //SearchFied == UniqueKey Keyget
-                    if (((string)ADORS.Fields[uniqueKeyName].Value.ToString()).Equals(uniqueKeyValue.ToString()))
+                    if (ADORS.Fields[uniqueKeyName].Value.ToString().Equals(uniqueKeyValue.ToString()))
                     {
                         foreach (KeyValuePair<string, dynamic> item in cr.Fields)
                         {
@@ -378,11 +377,11 @@ namespace NorlaRex.Utilities.Database
 
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Open(_Conn_Str);
                 }
-                if (ADORS.State == 0)
+                if (ADORS.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADORS.Open(_SQL_Str, ADOConn, CursorType, LockType);
                 }
@@ -403,7 +402,7 @@ namespace NorlaRex.Utilities.Database
                     ADORS.Find(findString);
 
                     //SearchFied == UniqueKey Keyget
-                    if (((string)ADORS.Fields[uniqueKeyName].Value.ToString()).Equals(uniqueKeyValue.ToString(), StringComparison.OrdinalIgnoreCase))
+                    if (ADORS.Fields[uniqueKeyName].Value.ToString().Equals(uniqueKeyValue.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         foreach (KeyValuePair<string, dynamic> item in cr.Fields)
                         {
@@ -480,20 +479,20 @@ namespace NorlaRex.Utilities.Database
         {
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Open(_Conn_Str);
                 }
-                if (ADORS.State == 0)
+                if (ADORS.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADORS.Open(_SQL_Str, ADOConn, CursorType, LockType);
                 }
                 while (!ADORS.EOF)
                 {
                     //UniqueKey value to delete
-                    if (((string)ADORS.Fields[uniqueKeyName].Value.ToString()).Equals(uniqueKeyValue.ToString()))
+                    if (ADORS.Fields[uniqueKeyName].Value.ToString().Equals(uniqueKeyValue.ToString()))
                     {
-                        ADORS.Delete((ADODB.AffectEnum)AffectEnum.adAffectCurrent);
+                        ADORS.Delete(AffectEnum.adAffectCurrent);
                         break;
                     }
                     ADORS.MoveNext();
@@ -532,11 +531,11 @@ namespace NorlaRex.Utilities.Database
         {
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Open(_Conn_Str);
                 }
-                if (ADORS.State == 0)
+                if (ADORS.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADORS.Open(_SQL_Str, ADOConn, CursorType, LockType);
                 }
@@ -556,9 +555,9 @@ namespace NorlaRex.Utilities.Database
                     ADORS.Find(findString);
 
                     //UniqueKey value to delete
-                    if (((string)ADORS.Fields[uniqueKeyName].Value.ToString()).Equals(uniqueKeyValue.ToString(), StringComparison.OrdinalIgnoreCase))
+                    if (ADORS.Fields[uniqueKeyName].Value.ToString().Equals(uniqueKeyValue.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
-                        ADORS.Delete((ADODB.AffectEnum)AffectEnum.adAffectCurrent);
+                        ADORS.Delete(AffectEnum.adAffectCurrent);
                     }
                 }
 
@@ -590,11 +589,11 @@ namespace NorlaRex.Utilities.Database
         {
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Open(_Conn_Str);
                 }
-                if (ADORS.State == 0)
+                if (ADORS.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADORS.Open(_SQL_Str, ADOConn, CursorType, LockType);
                 }
@@ -760,14 +759,13 @@ namespace NorlaRex.Utilities.Database
         {
             fieldOnErr = "";
             listChampOK = new List<string>();
-            string t = _KeyName;
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Open(_Conn_Str);
                 }
-                if (ADORS.State == 0)
+                if (ADORS.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADORS.Open(_SQL_Str, ADOConn, CursorType, LockType);
                 }
@@ -841,15 +839,13 @@ namespace NorlaRex.Utilities.Database
 
         public void UpdateOneField(string fieldName, dynamic fieldValue, dynamic keyValue, string keyName, bool withClose =true)
         {
-            string zzz = string.Format("fieldName : {0}\nfieldValue : {1}\nkeyName : {2}\nkeyValue : {3}\n", fieldName, fieldValue, keyName, keyValue);
-
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Open(_Conn_Str);
                 }
-                if (ADORS.State != 0)
+                if (ADORS.State != (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     if(ADORS.RecordCount != 0)
                     {
@@ -865,7 +861,7 @@ namespace NorlaRex.Utilities.Database
                 while (!ADORS.EOF)
                 {
                     //SearchFied == UniqueKey Keyget
-                    if (((string)ADORS.Fields[keyName].Value.ToString()).Equals(keyValue.ToString()))
+                    if (ADORS.Fields[keyName].Value.ToString().Equals(keyValue.ToString()))
                     {
                         dynamic converted = null;
                         ConvertForADO(ADORS.Fields[fieldName], fieldValue, ref converted);
@@ -915,11 +911,11 @@ namespace NorlaRex.Utilities.Database
             bigRetMsg = "";
             try
             {
-                if (ADORS.State != 0)
+                if (ADORS.State != (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADORS.Close();
                 }
-                if (ADOConn.State != 0)
+                if (ADOConn.State != (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     ADOConn.Close();
                 }
@@ -936,13 +932,13 @@ namespace NorlaRex.Utilities.Database
             delimitor = "";
             try
             {
-                if (ADOConn.State == 0)
+                if (ADOConn.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     bigRetMsg = "Connection closed";
                     return false;
                 }
 
-                if (ADORS.State == 0)
+                if (ADORS.State == (int)ADODB.ObjectStateEnum.adStateClosed)
                 {
                     bigRetMsg = "Recordset closed";
                     return false;

@@ -135,7 +135,6 @@ namespace NorlaRex.Utilities.Database
 		{
 			ADODB.Recordset Recs = new ADODB.RecordsetClass();
 			ADODB.Connection Cnc = new ADODB.ConnectionClass();
-			string BigMsg = string.Empty;
 
 			try
 			{
@@ -179,7 +178,6 @@ namespace NorlaRex.Utilities.Database
                 for (int i = 0; i < Recs.Fields.Count; i++)
 				{
 					CommonFieldDef fd = new CommonFieldDef(Recs.Fields[i].Name, Recs.Fields[i].Type, Recs.Fields[i].DefinedSize, Recs.Fields[i].NumericScale, i);
-					BigMsg += string.Format("Name : {0} Type : {1} \n", Recs.Fields[i].Name, Recs.Fields[i].Type);
 					if (Recs.EOF == false)
 					{
 						fd.FirstValue = Recs.Fields[i].Value;

@@ -33,7 +33,7 @@ namespace NorlaRex.Utilities.Database
                 int TableNameEndIndex = 0;
 
 
-                string temp = _SQL.Substring(ResultIndex + 4);
+                string temp = _SQL.Substring(ResultIndex + FromMatch.Length);
                 temp = temp.TrimStart();
                 if (temp.StartsWith("["))
                 {

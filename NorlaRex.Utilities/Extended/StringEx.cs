@@ -170,7 +170,7 @@ namespace NorlaRex.Utilities.Extended
                sFormat = String.Format("{{0}}{0}}}" , sFormat );
             return String.Format(sFormat , sNext , iInt + 1);
          }
-         catch (Exception e)
+         catch (Exception)
          {
             return str;
          }
@@ -184,15 +184,12 @@ namespace NorlaRex.Utilities.Extended
       /// <returns></returns>
       public static string[] ReDimPreserve(this string[] str, int length)
       {
-         string[] tabRetour = null;
-
          string[] tabTemp = new string[length];
 
          if (str != null)
             Array.Copy(str, tabTemp, Math.Min(str.Length, tabTemp.Length));
 
-         tabRetour = tabTemp;
-         return tabRetour;
+         return tabTemp;
       }
 
       /// <summary>
@@ -310,8 +307,7 @@ namespace NorlaRex.Utilities.Extended
       /// <returns></returns>
       public static string[] SplitMultiToTable(this string str, string separator, bool extractNull = true)
       {
-         List<string> sRetour = new List<string>();
-         sRetour = str.SplitMulti(separator, extractNull);
+         List<string> sRetour = str.SplitMulti(separator, extractNull);
          string[] Retour = new string[sRetour.Count];
          for (int i = 0; i < sRetour.Count; i++)
             Retour[i] = sRetour[i];
@@ -666,7 +662,7 @@ namespace NorlaRex.Utilities.Extended
          {
             return Regex.Replace(strIn, sInit, "", RegexOptions.None);
          }
-         catch (Exception e)
+         catch (Exception)
          {
             return string.Empty;
          }
@@ -800,17 +796,17 @@ namespace NorlaRex.Utilities.Extended
       /// <returns></returns>
       public static bool IsDate(this string str1)
       {
-         bool Bool1 = false;
+         bool isDate = false;
          try
          {
-            DateTime DVAL3 = DateTime.Parse(str1);
-            Bool1 = true;
+            DateTime.Parse(str1);
+            isDate = true;
          }
-         catch (Exception ex)
+         catch (Exception)
          {
-            Bool1 = false;
+            isDate = false;
          }
-         return Bool1;
+         return isDate;
       }
 
       /// <summary>
@@ -833,7 +829,7 @@ namespace NorlaRex.Utilities.Extended
       public static string FromBase64(this string str)
       {
          var newValue = Convert.FromBase64String(str);
-         return System.Text.Encoding.UTF8.GetString(newValue); ;
+         return System.Text.Encoding.UTF8.GetString(newValue);
       }
 
 
@@ -848,7 +844,7 @@ namespace NorlaRex.Utilities.Extended
          foreach (char c in asciiString)
          {
             int tmp = c;
-            sOut += String.Format("{0:x2}", (uint)System.Convert.ToUInt32(tmp.ToString()));
+            sOut += String.Format("{0:x2}", System.Convert.ToUInt32(tmp.ToString()));
          }
          return sOut;
       }
@@ -910,8 +906,7 @@ namespace NorlaRex.Utilities.Extended
             sTemp = "DBQ";
          }
 
-         string sSource = sTemp;
-         dict.Add("theSource", dict.ContainsKey(sSource) ? dict[sSource] : string.Empty);
+         dict.Add("theSource", dict.ContainsKey(sTemp) ? dict[sTemp] : string.Empty);
          return dict;
       }
 
@@ -927,10 +922,10 @@ namespace NorlaRex.Utilities.Extended
       {
          try
          {
-            MailAddress m = new MailAddress(str);
+            new MailAddress(str);
             return true;
          }
-         catch (Exception exc)
+         catch (Exception)
          {
             return false;
          }
@@ -1143,7 +1138,7 @@ namespace NorlaRex.Utilities.Extended
 
             return String.Format("{0}{1}{2}.{3}", tempDirectory, prefix, newId, extension);
          }
-         catch (Exception e)
+         catch (Exception)
          {
             throw;
          }

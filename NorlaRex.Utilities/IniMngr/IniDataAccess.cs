@@ -79,7 +79,6 @@ namespace NorlaRex.Utilities.IniMngr
         {
             if (IniDatas.ContainsKey(fileKey))
             {
-                retobj = new IniReader();
                 retobj = IniDatas[fileKey];
                 return true;
             }
@@ -94,12 +93,11 @@ namespace NorlaRex.Utilities.IniMngr
         {
             if (!IniDatas.ContainsKey("GREENCONFIG") && !IniDatas.ContainsKey("WEBCONFIG"))
             {
-                string errInitGreenConfig = GreenConfig;
+                _ = GreenConfig;
             }
             if (IniDatas.ContainsKey(fileKey))
             {
-                IniReader retobj = new IniReader();
-                retobj = IniDatas[fileKey];
+                IniReader retobj = IniDatas[fileKey];
                 valeur = retobj.GetValue(section, key);
                 if (section.StartsWith("CNC"))
                 {
@@ -118,8 +116,7 @@ namespace NorlaRex.Utilities.IniMngr
         {
             if (IniDatas.ContainsKey(fileKey))
             {
-                IniReader retobj = new IniReader();
-                retobj = IniDatas[fileKey];
+                IniReader retobj = IniDatas[fileKey];
                 valeur = string.Empty;
                 bool first = true;
                 foreach (string key in retobj.GetKeyList(section))
@@ -186,7 +183,7 @@ namespace NorlaRex.Utilities.IniMngr
         {
             if (IniDatas.Count == 0)
             {
-                string worry = GreenConfig;
+                _ = GreenConfig;
             }
             if (IniDatas.Count != 0)
             {
@@ -208,7 +205,7 @@ namespace NorlaRex.Utilities.IniMngr
         {
             if (IniDatas.Count == 0)
             {
-                GreenConfig.ToString();
+                _ = GreenConfig;
             }
             if (IniDatas.Count != 0)
             {
@@ -232,10 +229,9 @@ namespace NorlaRex.Utilities.IniMngr
             {
                 GetGreenConfig();
             }
-            string retStr;
-            IniReader greenConfigReader = new IniReader();
+            IniReader greenConfigReader;
             IniDataAccess.Instance.GetIniReader("GREENCONFIG", out greenConfigReader);
-            retStr = original;
+            string retStr = original;
 
             retStr = retStr.ToUpper();
             if (greenConfigReader.GetSectionList()?.Contains("MAPPINGS") == true)
@@ -419,8 +415,7 @@ namespace NorlaRex.Utilities.IniMngr
             }
             if (IniData.ContainsKey(section))
             {
-                IniSection tmp = IniData[section];
-                return tmp.GetValue(key);
+                return IniData[section].GetValue(key);
             }
             else
             {
@@ -445,8 +440,7 @@ namespace NorlaRex.Utilities.IniMngr
         {
             try
             {
-                IniSection tmp = IniData[section];
-                return tmp.GetKeyList();
+                return IniData[section].GetKeyList();
             }
             catch (Exception ex)
             {

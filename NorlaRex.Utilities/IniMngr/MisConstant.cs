@@ -112,9 +112,7 @@ namespace NorlaRex.Utilities.IniMngr
 
             if (ConstantList.ContainsKey(constantName + dossier))
             {
-                MISConstant constant = new MISConstant();
-                constant = ConstantList[constantName + dossier];
-                return constant.Value;
+                return ConstantList[constantName + dossier].Value;
             }
             else
             {
