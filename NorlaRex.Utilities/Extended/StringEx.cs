@@ -868,10 +868,10 @@ namespace NorlaRex.Utilities.Extended
 
 
       /// <summary>
-      /// Converti le source de la string vers le type NorlaRex.Utiltites.ILInterface.CncSourceType
+      /// Converti le source de la string vers le type NorlaRex.Utilities.Extended.CncSourceType
       /// </summary>
-      /// <param name="grafGne"></param>
-      /// <param name="srcType"></param>
+      /// <param name="str"></param>
+      /// <param name="sourceType"></param>
       /// <returns></returns>
       public static Dictionary<string , String> DecoupeCnc(this string str, out CncSourceType sourceType)
       {
